@@ -1,0 +1,4 @@
+namespace SolbeZo.Core.Configuration
+{
+    public delegate void ConfigurationChangedEventHandler(object sender, ConfigurationChangedEventArgs args);
+}

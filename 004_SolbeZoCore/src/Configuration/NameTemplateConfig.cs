@@ -1,0 +1,7 @@
+namespace SolbeZo.Core.Configuration
+{
+    public class NameTemplateConfig
+    {
+        public string Template { get; set; }
+    }
+}

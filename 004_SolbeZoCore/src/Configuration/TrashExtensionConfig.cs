@@ -1,0 +1,7 @@
+namespace SolbeZo.Core.Configuration
+{
+    public class TrashExtensionConfig
+    {
+        public string Extension { get; set; }
+    }
+}

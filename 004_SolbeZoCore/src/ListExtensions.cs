@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SolbeZo.Core
+{
+    public static class ListExtensions
+    {
+        public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach(T item in items)
+            {
+                list.Add(item);
+            }
+        }
+
+        public static R SelectMostPopular<T, R>(this IEnumerable<T> list, Func<T, R> selector)
+        {
+            var group = list.GroupBy(selector)
+                .OrderByDescending(g => g.Count())
+                .FirstOrDefault();
+            R retValue = group == null ? default(R) : group.Key;
+
+            return retValue;
+        }
+
+        public static R SelectMostPopular<T, R>(this IList<T> list, Func<T, R> selector, IEqualityComparer<R> comparer)
+        {
+            var group = list.GroupBy(selector, comparer)
+                .OrderByDescending(g => g.Count())
+                .FirstOrDefault();
+            R retValue = group == null ? default(R) : group.Key;
+
+            return retValue;
+        }
+    }
+}
