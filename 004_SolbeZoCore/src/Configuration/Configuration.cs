@@ -9,6 +9,8 @@ using System.Xml.Schema;
 
 namespace SolbeZo.Core.Configuration
 {
+    public delegate void ConfigurationChangedEventHandler(object sender, ConfigurationChangedEventArgs args);
+
     public class Configuration
     {
         private static readonly string _configFolder = "SolbeZo";
@@ -205,6 +207,11 @@ namespace SolbeZo.Core.Configuration
                                             Command = e.Attribute("value").Value
                                         });
 
+            Taggers.Clear();
+            DataSources.Clear();
+            Columns.Clear();
+            TrashExtensions.Clear();
+            ExternalCommands.Clear();
             Taggers.AddRange(taggers);
             DataSources.AddRange(dataSources);
             Columns.AddRange(columns);

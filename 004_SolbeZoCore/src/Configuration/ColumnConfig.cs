@@ -1,0 +1,7 @@
+namespace SolbeZo.Core.Configuration
+{
+    public class ColumnConfig
+    {
+        public int Width { get; set; }
+    }
+}

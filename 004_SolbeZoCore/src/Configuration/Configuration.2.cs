@@ -1,4 +1,0 @@
-namespace SolbeZo.Core.Configuration
-{
-    public delegate void ConfigurationChangedEventHandler(object sender, ConfigurationChangedEventArgs args);
-}

@@ -1,0 +1,8 @@
+using System;
+
+namespace SolbeZo.Core.Configuration
+{
+    public class ConfigurationChangedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolbeZo.Core.Configuration
+{
+    public class ExternalCommandConfig
+    {
+        public string Command { get; set; }
+    }
+}
