@@ -87,13 +87,12 @@ namespace SolbeZo.Taggers.TagLib
                 taglibTag.Tag.Year = (uint)(track.Album.Year ?? 0);
 
                 // Set disc
-                Disc disc = track.Album.Discs.FirstOrDefault(d => d.Tracks.Contains(track));
-                taglibTag.Tag.Disc = (uint)(track.Album.Discs.IndexOf(disc) + 1);
-                taglibTag.Tag.DiscCount = (uint)track.Album.Discs.Count;
+                taglibTag.Tag.Disc = (uint)(track.DiscNumber ?? 0);
+                taglibTag.Tag.DiscCount = (uint)(track.TotalDiscs ?? 0);
 
                 // Set track infos
                 taglibTag.Tag.Track = (uint)(track.TrackNumber ?? 0);
-                taglibTag.Tag.TrackCount = (uint)(disc != null ? disc.Tracks.Count : 0);
+                taglibTag.Tag.TrackCount = (uint)(track.TotalTracks ?? 0);
 
                 // Set cover
                 if (track.Album.Cover != null)

@@ -56,7 +56,23 @@ namespace SolbeZo.Core
         {
             NameTemplateManager manager = new NameTemplateManager();
             string template;
-            Track track = new Track
+            Track track = CreateAlbumTrack(files);
+
+            template = SolbeZo.Core.Configuration.Configuration.Instance.NameTemplates.CoverFileTemplate.Template;
+            string fileName = manager.FormatFileName(template, track);
+            byte[] coverData = files.SelectMostPopular((f) => f.Tag.Album.Cover, new ByteArrayEqualityComparer());
+            if(coverData != null)
+            {
+                File.WriteAllBytes(Path.Combine(_folder, fileName + ".jpg"), coverData);
+            }
+        }
+
+        /// <summary>
+        /// A track that stands for the whole album: the files' most common album and artist.
+        /// </summary>
+        internal static Track CreateAlbumTrack(IList<AudioFile> files)
+        {
+            return new Track
             {
                 Album = new Album
                 {
@@ -67,14 +83,6 @@ namespace SolbeZo.Core
                     Name = files.SelectMostPopular((f) => f.Tag.Artist.Name)
                 }
             };
-
-            template = SolbeZo.Core.Configuration.Configuration.Instance.NameTemplates.CoverFileTemplate.Template;
-            string fileName = manager.FormatFileName(template, track);
-            byte[] coverData = files.SelectMostPopular((f) => f.Tag.Album.Cover, new ByteArrayEqualityComparer());
-            if(coverData != null)
-            {
-                File.WriteAllBytes(Path.Combine(_folder, fileName + ".jpg"), coverData);
-            }
         }
 
         public void DeleteTrashFiles()
