@@ -7,6 +7,7 @@ namespace SolbeZo.DataSource.Interface
     {
         BasicInfo = 0x1,
         Covers = 0x2,
-        Tracks = 0x4
+        Tracks = 0x4,
+        All = BasicInfo | Covers | Tracks
     }
 }
