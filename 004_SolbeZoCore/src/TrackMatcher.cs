@@ -49,14 +49,14 @@ namespace SolbeZo.Core
         /// <returns>The album's own tracks, by file</returns>
         public IDictionary<AudioFile, Track> Match(IList<AudioFile> files, Album album, out double matchRatio)
         {
-            var tracks = album.Discs.SelectMany(d => d.Tracks).ToList();
+            var tracks = album.Discs.SelectMany(d => d.Tracks).Select(t => new { Track = t, Name = Normalize(t.Name) }).ToList();
             var pairs = from file in files
                         let title = Normalize(GetTitle(file))
                         from track in tracks
-                        let similarity = GetSimilarity(title, Normalize(track.Name))
+                        let similarity = GetSimilarity(title, track.Name)
                         where similarity >= _minimumSimilarity
                         orderby similarity descending
-                        select new { File = file, Track = track };
+                        select new { File = file, Track = track.Track };
 
             var matches = new Dictionary<AudioFile, Track>();
             foreach (var pair in pairs)

@@ -18,7 +18,6 @@ namespace SolbeZo.WPF
 		private int         _progress;
 		private bool        _workFinished;
 		private bool        _closed;
-		private Action      _startWork;
 
 		#endregion
 
@@ -71,7 +70,7 @@ namespace SolbeZo.WPF
 		{
 			T result = default(T);
 			ExceptionDispatchInfo error = null;
-			_startWork = () =>
+			Loaded += (sender, e) =>
 			{
 				Thread worker = new Thread(() =>
 				{
@@ -126,11 +125,6 @@ namespace SolbeZo.WPF
 		{
 			ProgressBar.Value = _progress;
 			ProgressLabel.Content = _labelTemplate == null ? null : String.Format(_labelTemplate, _progress);
-		}
-
-		private void Window_Loaded(object sender, RoutedEventArgs e)
-		{
-			_startWork();
 		}
 
 		private void Window_Closing(object sender, CancelEventArgs e)
