@@ -335,7 +335,7 @@ namespace SolbeZo.WPF
             }
 
             var first = selector.Invoke(list.First());
-            if (!list.Select(selector).All(t => t.Equals(first)))
+            if (!list.Select(selector).All(t => Equals(t, first)))
             {
                 return default(T);
             }

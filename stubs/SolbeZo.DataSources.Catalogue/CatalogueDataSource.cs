@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using SolbeZo.DataSource.Interface;
 using SolbeZo.Model;
@@ -57,7 +58,7 @@ namespace SolbeZo.DataSources.Catalogue
 
         public IList<Album> SearchForAlbums(string keywords, int count, LookupItems items)
         {
-            string[] words = keywords.ToLower().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = Regex.Split(keywords.ToLower(), @"[^\p{L}\p{Nd}]+").Where(w => w.Length > 0).ToArray();
             var albums = LoadCatalogue().Elements("album")
                 .Where(a => words.All(w => ((string)a.Attribute("artist") + " " + (string)a.Attribute("name")).ToLower().Contains(w)));
 
@@ -88,7 +89,8 @@ namespace SolbeZo.DataSources.Catalogue
                 Name = (string)element.Attribute("name"),
                 Artist = artist,
                 Genre = (string)element.Attribute("genre"),
-                Year = (int?)element.Attribute("year")
+                Year = (int?)element.Attribute("year"),
+                DetailLink = (string)element.Attribute("link")
             };
 
             string cover = (string)element.Attribute("cover");

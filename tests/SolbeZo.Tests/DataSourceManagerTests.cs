@@ -18,7 +18,7 @@ namespace SolbeZo.Tests
             var manager = new DataSourceManager();
             var failures = new List<Exception>();
 
-            IList<Album> albums = manager.SearchForAlbums("quiet NORTHERN", 10, LookupItems.All, (ex, source) => failures.Add(ex)).Values.Single();
+            IList<Album> albums = manager.SearchForAlbums("The Quiet Hours - NORTHERN Lights", 10, LookupItems.All, (ex, source) => failures.Add(ex)).Values.Single();
             IList<Album> none = manager.SearchForAlbums("zebra", 10, LookupItems.All, (ex, source) => failures.Add(ex)).Values.Single();
 
             Album album = Assert.Single(albums);
