@@ -35,7 +35,7 @@ namespace SolbeZo.DataSource.Interface
             Type = type;
             DefaultValue = defaultValue;
 
-            if (defaultValue != null && !defaultValue.GetType().IsAssignableFrom(type))
+            if (defaultValue != null && !type.IsAssignableFrom(defaultValue.GetType()))
             {
                 throw new ArgumentException(string.Format("Type '{0}' is not compatible with the specified type '{1}'", defaultValue.GetType().ToString(), type.ToString()));
             }
@@ -45,7 +45,7 @@ namespace SolbeZo.DataSource.Interface
             {
                 foreach (object o in values)
                 {
-                    if (!o.GetType().IsAssignableFrom(type))
+                    if (!type.IsAssignableFrom(o.GetType()))
                     {
                         throw new ArgumentException(string.Format("Type '{0}' is not compatible with the specified type '{1}'", o.GetType().ToString(), type.ToString()));
                     }

@@ -44,6 +44,16 @@ namespace SolbeZo.Tests
         }
 
         [Fact]
+        public void PropertyDescriptionsTakeValuesOfTheDeclaredTypeOrOfTypesDerivedFromIt()
+        {
+            var description = new ConfiurationPropertyDescription("Limit", "Most albums", typeof(object), "ten", new List<object> { 10, "ten" });
+
+            Assert.Equal(new object[] { 10, "ten" }, description.Values);
+            Assert.Equal("ten", new ConfigurationPropertyParser(new[] { description }).Parse(new Dictionary<string, object>())["limit"]);
+            Assert.Throws<ArgumentException>(() => new ConfiurationPropertyDescription("Name", "Text", typeof(string), new object(), null));
+        }
+
+        [Fact]
         public void SavedPropertiesReachTheDataSourcesAndAMissingCatalogueReachesTheHandler()
         {
             Configuration config = TestConfiguration.Reset();
