@@ -78,7 +78,7 @@ namespace SolbeZo.Core {
             foreach (var p in patterns) {
                 int index = name.ToLower().IndexOf(p);
                 if (index != -1) {
-                    string featuring = name.Substring(index + p.Length + 1).Trim();
+                    string featuring = name.Substring(index + p.Length).Trim();
                     string[] names = featuring.Split(",&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     foreach (var n in names) {
                         string trimmed = n.Trim();

@@ -111,7 +111,7 @@ namespace SolbeZo.Core
         
         public static Assembly AssemblyResolveEventHandler(string folder, object sender, ResolveEventArgs args)
         {
-            foreach(string file in Directory.GetFiles(folder))
+            foreach(string file in Directory.GetFiles(Path.Combine(GetCurrentDirectory(), folder)))
             {
                 FileInfo fileInfo = new FileInfo(file);
                 if (fileInfo.Extension.ToLower() != ".dll")

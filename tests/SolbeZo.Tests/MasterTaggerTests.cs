@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using SolbeZo.Core;
 using SolbeZo.Taggers.Interface;
 using Xunit;
@@ -18,6 +20,19 @@ namespace SolbeZo.Tests
             Assert.Equal("TagLib", plugin.Name);
             Assert.Equal("Taggers", new FileInfo(plugin.GetType().Assembly.Location).Directory.Name);
             Assert.Equal(new[] { ".mp3", ".ogg", ".flac", ".wav", ".wma" }, tagger.SupportedExtensions);
+
+            // the plug-in's own dependencies are found beside the core, whatever the working directory
+            string dependency = AssemblyName.GetAssemblyName(Path.Combine("Taggers", "TagLibSharp.dll")).FullName;
+            string workingDirectory = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = Path.GetTempPath();
+                Assert.Equal(dependency, Assembly.Load(dependency).FullName);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = workingDirectory;
+            }
         }
     }
 }

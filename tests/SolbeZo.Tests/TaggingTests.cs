@@ -66,15 +66,19 @@ namespace SolbeZo.Tests
             var album = new Album { Artist = artist };
             var featured = new Track { Name = "Song (feat. A & B)", Artist = artist, Album = album };
             var listed = new Track { Name = "Song - Artist, A", Artist = artist, Album = album };
+            var marker = new Track { Name = "Song feat.", Artist = artist, Album = album };
             var tagger = new MasterTagger();
 
             tagger.ExtractFeaturingArtists(featured);
             tagger.ExtractFeaturingArtists(listed);
+            tagger.ExtractFeaturingArtists(marker);
 
             Assert.Equal("Song", featured.Name);
             Assert.Equal(new[] { "A", "B" }, featured.FeaturingArtists.Select(a => a.Name));
             Assert.Equal("Song", listed.Name);
             Assert.Equal(new[] { "A" }, listed.FeaturingArtists.Select(a => a.Name));
+            Assert.Equal("Song", marker.Name);
+            Assert.Empty(marker.FeaturingArtists);
         }
     }
 }

@@ -345,9 +345,10 @@ namespace SolbeZo.Core.Configuration
 
                 var assembly = Assembly.GetExecutingAssembly();
                 
-                var schemaStream = assembly.GetManifestResourceStream("SolbeZo.Core.Configuration.ConfigurationSchema.xsd");
-
-                ValidateXmlDocument(xmlReader, schemaStream);
+                using (var schemaStream = assembly.GetManifestResourceStream("SolbeZo.Core.Configuration.ConfigurationSchema.xsd"))
+                {
+                    ValidateXmlDocument(xmlReader, schemaStream);
+                }
             }
         }
 
