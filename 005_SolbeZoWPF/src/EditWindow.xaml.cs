@@ -29,8 +29,8 @@ namespace SolbeZo.WPF
     public partial class EditWindow
     {
         /// <summary>
-        /// Set by Remove and applied on OK to every file; newImage is applied after it, so a chosen
-        /// image is still written when both are set.
+        /// Set by Remove and applied on OK to every file; newImage is applied after it, so an image
+        /// chosen after Remove is still written.
         /// </summary>
         private bool imageRemoved = false;
         /// <summary>
@@ -238,8 +238,10 @@ namespace SolbeZo.WPF
                         // Any format System.Drawing can read is re-encoded as JPEG by
                         // ImageToByteArray; if loading fails, newImage and the preview keep their
                         // earlier values.
-                        var image = Image.FromFile(fileInfo.FullName);
-                        this.newImage = ImageToByteArray(image);
+                        using (var image = Image.FromFile(fileInfo.FullName))
+                        {
+                            this.newImage = ImageToByteArray(image);
+                        }
                     }
                     catch (Exception)
                     {
@@ -265,9 +267,10 @@ namespace SolbeZo.WPF
 
         private void ButtonRemoveCover_Click(object sender, RoutedEventArgs e)
         {
-            // Only a flag is set; the files keep their covers until OK, and the preview shows the
-            // converter's result for null.
+            // A flag is set and an image picked earlier is dropped; the files keep their covers
+            // until OK, and the preview shows the converter's result for null.
             this.imageRemoved = true;
+            this.newImage = null;
             var converter = new BinaryImageConverter();
             this.coverImage.Source = (System.Windows.Media.ImageSource)converter.Convert(null, typeof(byte[]), "nocover.jpg", System.Globalization.CultureInfo.CurrentCulture);
             this.RemoveButton.IsEnabled = false;
@@ -282,22 +285,22 @@ namespace SolbeZo.WPF
         {
             var picDataOfMostLikelyAlbum =
                 this.Files.Select(f => f.Tag.Album.Cover).Where(c => c != null).SelectMostPopular(c => c);
-            var image = Image.FromStream(new MemoryStream(picDataOfMostLikelyAlbum));
+            using var image = Image.FromStream(new MemoryStream(picDataOfMostLikelyAlbum));
             var picWidth = image.Width;
             var picHeight = image.Height;
 
             // Make a bitmap out of it.
-            var bitmapImage = new Bitmap(image.Width, image.Height);
-            var gr = Graphics.FromImage(bitmapImage);
+            using var bitmapImage = new Bitmap(image.Width, image.Height);
+            using var gr = Graphics.FromImage(bitmapImage);
 
             // Give the Bitmap a white background.
-            gr.FillRectangle(new SolidBrush(Color.White), new Rectangle(0, 0, picWidth, picHeight));
+            gr.FillRectangle(Brushes.White, new Rectangle(0, 0, picWidth, picHeight));
 
             // Fade the actual image
             var grayMatrix = new ColorMatrix { Matrix33 = 0.05f };
             // Matrix33 scales alpha in an otherwise identity matrix, so each pixel keeps 5%
             // opacity: over white, a black channel value 0 becomes about 0·0.05 + 255·0.95 ≈ 242.
-            var attr = new ImageAttributes();
+            using var attr = new ImageAttributes();
             attr.SetColorMatrix(grayMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
             // Draw the picture at (0, 0).
@@ -312,8 +315,8 @@ namespace SolbeZo.WPF
                 attr);
 
             // Draw the text in black.
-            var fnt = new Font("Courier", 14, System.Drawing.FontStyle.Bold);
-            var myBrush = new SolidBrush(Color.Black);
+            using var fnt = new Font("Courier", 14, System.Drawing.FontStyle.Bold);
+            using var myBrush = new SolidBrush(Color.Black);
             // The caption position is in pixels of the source image and does not scale with its
             // size.
             var point = new PointF(10f, 130f);

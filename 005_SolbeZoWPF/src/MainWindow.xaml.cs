@@ -296,7 +296,7 @@ namespace SolbeZo.WPF
 						Configuration.Instance.ExternalCommands.Count(c => ExternalCommandManager.IsAppliedToAllFiles(c.Command)) + /* whole album commands */
 						(Configuration.Instance.GeneratePlaylist ? 1 : 0) + /* playlist */
 						(Configuration.Instance.SaveCover ? 1 : 0) + /* save cover */
-						(Configuration.Instance.TrashExtensions.Any() ? 1 : 0); /* trash deletion */
+						1; /* trash deletion, which also removes empty folders */
 				int totalTaskCount = totalFileTasksCount + totalGlobalTasksCount * externalTaskWeight;
 				int totalTasksProcessed = 0;
 				Action<int> doBoth = pr =>
@@ -446,11 +446,12 @@ namespace SolbeZo.WPF
 		{
 			GridViewColumnCollection columns = ((GridView) FileList.View).Columns;
 			IList<ColumnConfig> columnConfigs = Configuration.Instance.Columns;
+			bool columnsAdded = columnConfigs.Count < columns.Count;
 			for (int i = columnConfigs.Count; i < columns.Count; i++)
 			{
 				columnConfigs.Add(new ColumnConfig {Width = 100});
 			}
-			if (columnConfigs.Count < columns.Count)
+			if (columnsAdded)
 				Configuration.Instance.Save();
 			for (int i = 0; i < columns.Count; i++)
 			{
