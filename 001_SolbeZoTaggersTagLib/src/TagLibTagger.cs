@@ -97,14 +97,14 @@ namespace SolbeZo.Taggers.TagLib
                 // Set cover
                 if (track.Album.Cover != null)
                 {
-                    Image ragingCover = Image.FromStream(new MemoryStream(track.Album.Cover));
-                    Bitmap resizedBitmap = new Bitmap(_coverDimension, _coverDimension);
+                    using Image ragingCover = Image.FromStream(new MemoryStream(track.Album.Cover));
+                    using Bitmap resizedBitmap = new Bitmap(_coverDimension, _coverDimension);
                     Graphics resizer = Graphics.FromImage(resizedBitmap);
                     resizer.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     resizer.DrawImage(ragingCover, 0, 0, _coverDimension, _coverDimension);
                     resizer.Dispose();
 
-                    MemoryStream memoryStream = new MemoryStream();
+                    using MemoryStream memoryStream = new MemoryStream();
 
                     resizedBitmap.Save(memoryStream, ImageFormat.Jpeg);
 
@@ -169,7 +169,7 @@ namespace SolbeZo.Taggers.TagLib
                 track.Album.Genre = taglibTag.Tag.Genres.Any() ? taglibTag.Tag.Genres[0] : null;
 
                 // Set year
-                track.Album.Year = (int)taglibTag.Tag.Year;
+                track.Album.Year = taglibTag.Tag.Year == 0 ? (int?)null : (int)taglibTag.Tag.Year;
 
                 // Set composers
                 foreach (Artist composer in taglibTag.Tag.Composers.Select(c => new Artist { Name = c }))
