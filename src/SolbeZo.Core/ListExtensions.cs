@@ -19,9 +19,7 @@ namespace SolbeZo.Core
             var group = list.GroupBy(selector)
                 .OrderByDescending(g => g.Count())
                 .FirstOrDefault();
-            R retValue = group == null ? default(R) : group.Key;
-
-            return retValue;
+            return group == null ? default(R) : group.Key;
         }
 
         public static R SelectMostPopular<T, R>(this IList<T> list, Func<T, R> selector, IEqualityComparer<R> comparer)
@@ -29,9 +27,7 @@ namespace SolbeZo.Core
             var group = list.GroupBy(selector, comparer)
                 .OrderByDescending(g => g.Count())
                 .FirstOrDefault();
-            R retValue = group == null ? default(R) : group.Key;
-
-            return retValue;
+            return group == null ? default(R) : group.Key;
         }
     }
 }

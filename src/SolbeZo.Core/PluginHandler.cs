@@ -30,39 +30,37 @@ namespace SolbeZo.Core
                 };
             }
 
+            try
             {
-                try
+                Assembly pluginAssembly = Assembly.LoadFile(filePath);
+                if (pluginAssembly != null)
                 {
-                    Assembly pluginAssembly = Assembly.LoadFile(filePath);
-                    if (pluginAssembly != null)
+                    Type[] types = pluginAssembly.GetTypes();
+                    Type plugin = types.Where((t) => t.FullName == pluginType).FirstOrDefault();
+                    if (plugin != null)
                     {
-                        Type[] types = pluginAssembly.GetTypes();
-                        Type plugin = types.Where((t) => t.FullName == pluginType).FirstOrDefault();
-                        if (plugin != null)
+                        return new PluginWrapper
                         {
-                            return new PluginWrapper
-                            {
-                                FilePath = filePath,
-                                Type = plugin
-                            };
-                        }
+                            FilePath = filePath,
+                            Type = plugin
+                        };
                     }
                 }
-                catch (Exception ex)
-                {
-                    throw new InvalidPluginException(string.Format("Loading plugin '{0}' failed", filePath), ex)
-                    {
-                        Type = pluginType,
-                        FilePath = filePath
-                    };
-                }
-
-                throw new InvalidPluginException(string.Format("No plugin found in file '{0}'", filePath))
+            }
+            catch (Exception ex)
+            {
+                throw new InvalidPluginException(string.Format("Loading plugin '{0}' failed", filePath), ex)
                 {
                     Type = pluginType,
                     FilePath = filePath
                 };
             }
+
+            throw new InvalidPluginException(string.Format("No plugin found in file '{0}'", filePath))
+            {
+                Type = pluginType,
+                FilePath = filePath
+            };
         }
 
         public static IList<PluginWrapper> ScanFolder<T>(string folder)
@@ -94,9 +92,9 @@ namespace SolbeZo.Core
                     if (pluginAssembly != null)
                     {
                         Type[] types = pluginAssembly.GetTypes();
-                        var pTypes = types.Where((t) => t.GetInterface(pluginInterfaceType) != null);
+                        var pluginTypes = types.Where((t) => t.GetInterface(pluginInterfaceType) != null);
                         result.AddRange(
-                            pTypes.Select((t) => new PluginWrapper() { FilePath = file, Type = t })
+                            pluginTypes.Select((t) => new PluginWrapper() { FilePath = file, Type = t })
                         );
                     }
                 }
@@ -121,7 +119,7 @@ namespace SolbeZo.Core
 
                 try
                 {
-                    Assembly assembly = Assembly.LoadFile(Path.Combine(GetCurrentDirectory(), file));
+                    Assembly assembly = Assembly.LoadFile(file);
                     if(assembly.FullName == args.Name)
                     {
                         return assembly;

@@ -375,10 +375,9 @@ namespace SolbeZo.Core.Configuration
 
             using (XmlReader reader = XmlReader.Create(documentToValidate, settings))
             {
-                do
+                while (reader.Read())
                 {
-                   
-                } while (reader.Read());
+                }
             }
         }
 
