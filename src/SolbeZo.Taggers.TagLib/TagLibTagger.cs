@@ -97,11 +97,11 @@ namespace SolbeZo.Taggers.TagLib
                 // Set cover
                 if (track.Album.Cover != null)
                 {
-                    using Image ragingCover = Image.FromStream(new MemoryStream(track.Album.Cover));
+                    using Image originalCover = Image.FromStream(new MemoryStream(track.Album.Cover));
                     using Bitmap resizedBitmap = new Bitmap(_coverDimension, _coverDimension);
                     Graphics resizer = Graphics.FromImage(resizedBitmap);
                     resizer.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                    resizer.DrawImage(ragingCover, 0, 0, _coverDimension, _coverDimension);
+                    resizer.DrawImage(originalCover, 0, 0, _coverDimension, _coverDimension);
                     resizer.Dispose();
 
                     using MemoryStream memoryStream = new MemoryStream();
