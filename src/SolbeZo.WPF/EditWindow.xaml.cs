@@ -72,7 +72,7 @@ namespace SolbeZo.WPF
             }
 
             var audioFile = new AudioFile();
-            var cmprr = new ByteArrayEqualityComparer();
+            var coverComparer = new ByteArrayEqualityComparer();
 
             // With several files the else branch builds a temporary AudioFile: artist and album
             // keep a name only when all files share it (otherwise empty), the song falls back to
@@ -101,7 +101,7 @@ namespace SolbeZo.WPF
                             new Album
                             {
                                 Name = this.AllOrEmpty<AudioFile, string>(this.Files, f => f.Tag.Album.Name) ?? string.Empty, 
-                                Cover = this.AllOrEmpty<AudioFile, byte[]>(this.Files, f => f.Tag.Album.Cover, cmprr)
+                                Cover = this.AllOrEmpty<AudioFile, byte[]>(this.Files, f => f.Tag.Album.Cover, coverComparer)
                             }, 
                         Name = this.AllOrEmpty<AudioFile, string>(this.Files, f => f.Tag.Name) ?? "Many files selected", 
                         DiscNumber =
@@ -150,24 +150,24 @@ namespace SolbeZo.WPF
 
         private void ButtonOK_Click(object sender, RoutedEventArgs e)
         {
-            // multi is true only when exactly one file is edited; then song, track and empty text
+            // singleFile is true when exactly one file is edited; then song, track and empty text
             // are written, while with several files an empty album or artist box leaves each
             // file's own value unchanged.
-            var multi = this.Files.Count == 1;
+            var singleFile = this.Files.Count == 1;
 
             foreach (var file in this.Files)
             {
-                if (this.albumTextBox.Text != string.Empty || multi)
+                if (this.albumTextBox.Text != string.Empty || singleFile)
                 {
                     file.Tag.Album.Name = this.albumTextBox.Text;
                 }
 
-                if (this.artistTextBox.Text != string.Empty || multi)
+                if (this.artistTextBox.Text != string.Empty || singleFile)
                 {
                     file.Tag.Artist.Name = this.artistTextBox.Text;
                 }
 
-                if (multi)
+                if (singleFile)
                 {
                     file.Tag.Name = this.songTextBox.Text;
                 }
@@ -179,12 +179,12 @@ namespace SolbeZo.WPF
                 {
                     file.Tag.DiscNumber = tempDiscNumber;
                 }
-                else if (multi && string.IsNullOrEmpty(this.discTextBox.Text.Trim()))
+                else if (singleFile && string.IsNullOrEmpty(this.discTextBox.Text.Trim()))
                 {
                     file.Tag.DiscNumber = null;
                 }
 
-                if (multi)
+                if (singleFile)
                 {
                     int tempNumber;
                     // Same rule as the disc number: an empty box clears the track, and text that
@@ -227,7 +227,7 @@ namespace SolbeZo.WPF
 
             // ShowDialog returns bool?, and GetValueOrDefault is true only when the user confirmed
             // a file.
-            if (result.GetValueOrDefault() && result != null)
+            if (result.GetValueOrDefault())
             {
                 var fileInfo = new FileInfo(dialog.FileName);
 
@@ -291,20 +291,20 @@ namespace SolbeZo.WPF
 
             // Make a bitmap out of it.
             using var bitmapImage = new Bitmap(image.Width, image.Height);
-            using var gr = Graphics.FromImage(bitmapImage);
+            using var graphics = Graphics.FromImage(bitmapImage);
 
             // Give the Bitmap a white background.
-            gr.FillRectangle(Brushes.White, new Rectangle(0, 0, picWidth, picHeight));
+            graphics.FillRectangle(Brushes.White, new Rectangle(0, 0, picWidth, picHeight));
 
             // Fade the actual image
-            var grayMatrix = new ColorMatrix { Matrix33 = 0.05f };
+            var fadeMatrix = new ColorMatrix { Matrix33 = 0.05f };
             // Matrix33 scales alpha in an otherwise identity matrix, so each pixel keeps 5%
             // opacity: over white, a black channel value 0 becomes about 0·0.05 + 255·0.95 ≈ 242.
-            using var attr = new ImageAttributes();
-            attr.SetColorMatrix(grayMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
+            using var imageAttributes = new ImageAttributes();
+            imageAttributes.SetColorMatrix(fadeMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
             // Draw the picture at (0, 0).
-            gr.DrawImage(
+            graphics.DrawImage(
                 image, 
                 new Rectangle(0, 0, picWidth, picHeight), 
                 0, 
@@ -312,15 +312,15 @@ namespace SolbeZo.WPF
                 picWidth, 
                 picHeight, 
                 GraphicsUnit.Pixel, 
-                attr);
+                imageAttributes);
 
             // Draw the text in black.
-            using var fnt = new Font("Courier", 14, System.Drawing.FontStyle.Bold);
-            using var myBrush = new SolidBrush(Color.Black);
+            using var font = new Font("Courier", 14, System.Drawing.FontStyle.Bold);
+            using var blackBrush = new SolidBrush(Color.Black);
             // The caption position is in pixels of the source image and does not scale with its
             // size.
             var point = new PointF(10f, 130f);
-            gr.DrawString("Many Files Selected", fnt, myBrush, point);
+            graphics.DrawString("Many Files Selected", font, blackBrush, point);
 
             return ImageToByteArray(bitmapImage);
         }

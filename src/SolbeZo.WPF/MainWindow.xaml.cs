@@ -17,7 +17,6 @@ using SolbeZo.Core;
 using SolbeZo.Core.Configuration;
 using SolbeZo.Model;
 using DialogResult = System.Windows.Forms.DialogResult;
-using DialogWindow = System.Windows.Window;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 
 namespace SolbeZo.WPF
@@ -152,8 +151,7 @@ namespace SolbeZo.WPF
 				                "Error",
 				                MessageBoxButton.OK,
 				                MessageBoxImage.Error);
-				Process proc = Process.GetCurrentProcess();
-				proc.Kill();
+				Process.GetCurrentProcess().Kill();
 			}
 
 			String[] files;
@@ -299,19 +297,19 @@ namespace SolbeZo.WPF
 						1; /* trash deletion, which also removes empty folders */
 				int totalTaskCount = totalFileTasksCount + totalGlobalTasksCount * externalTaskWeight;
 				int totalTasksProcessed = 0;
-				Action<int> doBoth = pr =>
+				Action<int> reportTasksProcessed = pr =>
 				{
 					totalTasksProcessed += pr;
 					reportProgress((int) (((float) totalTasksProcessed / totalTaskCount) * 100));
 				};
 				try
 				{
-					TagFiles(processingWindow, doBoth);
-					RenameFiles(processingWindow, doBoth);
-					PerformExternalCommands(processingWindow, doBoth, externalTaskWeight);
-					DeleteTrashFiles(processingWindow, doBoth, externalTaskWeight);
-					SaveCover(processingWindow, doBoth, externalTaskWeight);
-					GeneratePlaylist(processingWindow, doBoth, externalTaskWeight);
+					TagFiles(processingWindow, reportTasksProcessed);
+					RenameFiles(processingWindow, reportTasksProcessed);
+					PerformExternalCommands(processingWindow, reportTasksProcessed, externalTaskWeight);
+					DeleteTrashFiles(processingWindow, reportTasksProcessed, externalTaskWeight);
+					SaveCover(processingWindow, reportTasksProcessed, externalTaskWeight);
+					GeneratePlaylist(processingWindow, reportTasksProcessed, externalTaskWeight);
 				}
 				catch (ExecutionException)
 				{
@@ -381,8 +379,8 @@ namespace SolbeZo.WPF
 
 			UnmatchedTracks.Remove(selectedTrack);
 			ContextMenu fileContextMenu = (ContextMenu) FileList.Resources["ItemContextMenu"];
-			MenuItem matchedItem = fileContextMenu.Items[0] as MenuItem;
-			matchedItem.IsEnabled = UnmatchedTracks.Any();
+			MenuItem matchWithItem = fileContextMenu.Items[0] as MenuItem;
+			matchWithItem.IsEnabled = UnmatchedTracks.Any();
 			RebindFileList();
 		}
 
@@ -564,9 +562,9 @@ namespace SolbeZo.WPF
 				UnmatchedTracks.Clear();
 				UnmatchedTracks.AddRange(searchWindow.SelectedAlbum.Discs.SelectMany(d => d.Tracks).Where(tr => !matches.Any(kv => kv.Value == tr)));
 				ContextMenu fileContextMenu = (ContextMenu) FileList.Resources["ItemContextMenu"];
-				MenuItem matchedItem = fileContextMenu.Items[0] as MenuItem;
-				matchedItem.ItemsSource = UnmatchedTracks;
-				matchedItem.IsEnabled = UnmatchedTracks.Any();
+				MenuItem matchWithItem = fileContextMenu.Items[0] as MenuItem;
+				matchWithItem.ItemsSource = UnmatchedTracks;
+				matchWithItem.IsEnabled = UnmatchedTracks.Any();
 			}
 			RebindFileList();
 		}

@@ -80,7 +80,7 @@ namespace SolbeZo.WPF
 
         private void DoSearch()
         {
-            var wind = new ProgressWindow
+            var progressWindow = new ProgressWindow
                        {
                            LabelTemplate = "Searching ...",
                            Owner = this
@@ -93,7 +93,7 @@ namespace SolbeZo.WPF
             // Each result value is a collection of albums, so SelectMany merges all sources into
             // one list. A null result from DoAction is treated below as a cancelled search.
             Albums =
-                wind.DoAction(
+                progressWindow.DoAction(
                     () =>
                     _dsManager.SearchForAlbums(query, 10, LookupItems.All, SearchExceptionHandler)
                         .Select(kv => kv.Value)

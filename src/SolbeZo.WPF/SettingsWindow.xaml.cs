@@ -83,7 +83,7 @@ namespace SolbeZo.WPF
 							p => new
 							{
 								OriginalDataSource = (DataSource.Interface.IDataSource)p.ConstructedPlugin,
-								DataSource = (DataSource.Interface.IDataSource)DataSourceManager.DataSources.FirstOrDefault(d => dsComparer.Equals((DataSource.Interface.IDataSource)p.ConstructedPlugin, d)), //Search if the data source is already constructed
+								DataSource = DataSourceManager.DataSources.FirstOrDefault(d => dsComparer.Equals((DataSource.Interface.IDataSource)p.ConstructedPlugin, d)), //Search if the data source is already constructed
 								FilePath = new FileInfo(p.FilePath).Name
 							})
 						 select new
@@ -114,7 +114,7 @@ namespace SolbeZo.WPF
 								p => new
 								{
 									OriginalTagger = (Taggers.Interface.ITagger)p.ConstructedPlugin,
-									Tagger = (Taggers.Interface.ITagger)MasterTagger.Taggers.FirstOrDefault(t => taggerComparer.Equals((Taggers.Interface.ITagger)p.ConstructedPlugin, t)), //Search if the tagger is already constructed
+									Tagger = MasterTagger.Taggers.FirstOrDefault(t => taggerComparer.Equals((Taggers.Interface.ITagger)p.ConstructedPlugin, t)), //Search if the tagger is already constructed
 									FilePath = new FileInfo(p.FilePath).Name
 								})
 							 select new
@@ -143,14 +143,12 @@ namespace SolbeZo.WPF
 				// killed once the message box closes, so the dialog never opens with partial
 				// plugin lists.
 				MessageBox.Show(string.Format("Plugin loading failed with the following message:\n{0}\n\nThe application will terminate.", ex.InnerException.Message), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-				Process currentProcess = Process.GetCurrentProcess();
-				currentProcess.Kill();
+				Process.GetCurrentProcess().Kill();
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show(string.Format("Plugin loading failed with the following message:\n{0}\n\nThe application will terminate.", ex.Message), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-				Process currentProcess = Process.GetCurrentProcess();
-				currentProcess.Kill();
+				Process.GetCurrentProcess().Kill();
 			}
 		}
 
@@ -271,7 +269,7 @@ namespace SolbeZo.WPF
 
 			RenameFilesCheckBox.IsChecked = Configuration.Instance.RenameFiles;
 			MoveToSubfoldersCheckBox.IsChecked = Configuration.Instance.MoveDiscsToFolders;
-			SortAlphabeticallyCheckBox.IsChecked = Configuration.Instance.MatchAlphabeticallyAsFallback;
+			MatchAlphabeticallyCheckBox.IsChecked = Configuration.Instance.MatchAlphabeticallyAsFallback;
 			CreatePlaylistCheckBox.IsChecked = Configuration.Instance.GeneratePlaylist;
 			SaveCoverCheckBox.IsChecked = Configuration.Instance.SaveCover;
 			SearchOnLoadCheckBox.IsChecked = Configuration.Instance.SearchOnLoad;
@@ -341,7 +339,7 @@ namespace SolbeZo.WPF
 			// These checkboxes are not three-state and start from bool values, so IsChecked holds
 			// true or false here.
 			Configuration.Instance.MoveDiscsToFolders = MoveToSubfoldersCheckBox.IsChecked.Value;
-			Configuration.Instance.MatchAlphabeticallyAsFallback = SortAlphabeticallyCheckBox.IsChecked.Value;
+			Configuration.Instance.MatchAlphabeticallyAsFallback = MatchAlphabeticallyCheckBox.IsChecked.Value;
 			Configuration.Instance.SaveCover = SaveCoverCheckBox.IsChecked.Value;
 			Configuration.Instance.SearchOnLoad = SearchOnLoadCheckBox.IsChecked.Value;
 			Configuration.Instance.GeneratePlaylist = CreatePlaylistCheckBox.IsChecked.Value;
@@ -424,8 +422,6 @@ namespace SolbeZo.WPF
 		/// </summary>
 		private void ConstructDataSourceNodes()
 		{
-			var dsComparer = new TypeComparer<DataSource.Interface.IDataSource>();
-
 			//Construct nodes for constructed data sources
 			foreach (var dataSource in DataSourceManager.DataSources)
 			{
@@ -440,8 +436,6 @@ namespace SolbeZo.WPF
 		/// </summary>
 		private void ConstructTaggerNodes()
 		{
-			var taggerComparer = new TypeComparer<Taggers.Interface.ITagger>();
-
 			//Construct nodes for constructed taggers
 			foreach (var tagger in MasterTagger.Taggers)
 			{
@@ -523,9 +517,9 @@ namespace SolbeZo.WPF
 		}
 
 		/// <summary>
-		/// Each property's current value is read from ConfigurationPropertyValues viewed as a
-		/// dictionary, keyed by the property name lowercased and trimmed, e.g. "Region " becomes
-		/// "region"; a missing key throws KeyNotFoundException.
+		/// Each property's current value is read from ConfigurationPropertyValues, keyed by the
+		/// property name lowercased and trimmed, e.g. "Region " becomes "region"; a missing key
+		/// throws KeyNotFoundException.
 		/// </summary>
 		private StackPanel ConstructDataSourcePanel(DataSource.Interface.IDataSource dataSource)
 		{
@@ -541,7 +535,7 @@ namespace SolbeZo.WPF
 
 			foreach (var property in dataSource.ConfigurationPropertyDescriptions)
 			{
-				var value = ((IDictionary<string, object>)dataSource.ConfigurationPropertyValues)[property.Name.ToLower().Trim()];
+				var value = dataSource.ConfigurationPropertyValues[property.Name.ToLower().Trim()];
 
 				var elements = ConstructDataSourcePropertyElements(dataSource, property, value);
 
